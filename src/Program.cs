@@ -12,16 +12,16 @@ namespace GameLauncher
         public static string tempPath = Path.GetTempPath();
         public static string gamePath = Environment.CurrentDirectory;
         public static string gameName = "A-10 II";
-        public static string ErrLog = tempPath + "\\" + gameName + "_ERR.LOG";
+        public static string ErrLog = Path.Combine(tempPath, gameName + "_ERR.LOG");
         public static string gameEXE = "A10SHELL.EXE";
-        public static string exePath = gamePath + "\\" + gameEXE;
+        public static string exePath = Path.Combine(gamePath, gameEXE);
         public static FileStream fileStream;
         public static StreamWriter streamWriter;
 
         [STAThread]
         static void Main(string[] args)
         {
-            string gameLauncher = gamePath + "\\" + gameEXE;
+            string gameLauncher = Path.Combine(gamePath, gameEXE);
 
             if (File.Exists(gameLauncher))
             {
