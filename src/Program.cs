@@ -40,20 +40,20 @@ namespace GameLauncher
 
                         MessageBox.Show(errString, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         WriteLog("Error: " + DateTime.Now.ToString("MM/dd/yyyy, h:mm:ss tt") + " " + err.Message);
-                    }
-
-
-                    if (File.Exists(gameLauncher))
-                    {
-                        try
+                        if (File.Exists(gameLauncher))
                         {
-                            File.Delete(gameLauncher);
-                        }
-                        catch
-                        {
+                            try
+                            {
+                                File.Delete(gameLauncher);
+                            }
+                            catch
+                            {
 
+                            }
                         }
                     }
+
+
                     Application.Exit();
                 }
                 catch

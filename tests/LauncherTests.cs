@@ -44,6 +44,15 @@ namespace GameLauncher.Tests
         }
 
         [Fact]
+        public void LaunchStartsTheGameInItsFolderAndKeepsIt()
+        {
+            File.Copy(Path.Combine(root, "stubs/A10SHELL.EXE"), GameExe);
+            Assert.Contains("A-10 II started in " + gameDir, Run(null));
+            Assert.True(File.Exists(GameExe));
+            Assert.False(File.Exists(ErrLog));
+        }
+
+        [Fact]
         public void MissingGameShowsPanicAndAppendsToLog()
         {
             Run("Panic!");
