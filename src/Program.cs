@@ -76,15 +76,13 @@ namespace GameLauncher
         {
             
 
-            string ErrFile = ErrLog;
-
-            if (File.Exists(ErrFile))
+            if (File.Exists(ErrLog))
             {
-                fileStream = new FileStream(ErrFile, FileMode.Append, FileAccess.Write);
+                fileStream = new FileStream(ErrLog, FileMode.Append, FileAccess.Write);
             }
             else
             {
-                fileStream = new FileStream(ErrFile, FileMode.Create, FileAccess.Write);
+                fileStream = new FileStream(ErrLog, FileMode.Create, FileAccess.Write);
             }
 
             streamWriter = new StreamWriter(fileStream);
